@@ -12,6 +12,54 @@ namespace CRMOutlook
     {
         #region methods
         /// <summary>
+        /// Called by Outlook when it loads the add-in: keeps its Application, makes the local
+        /// database on the first run and makes the CRM panel that Outlook shows.
+        /// </summary>
+        public void start(Microsoft.Office.Interop.Outlook.Application application)
+        {
+            AddinHelper.Application = application;
+            AddinHelper.isConfigurationCreated(true);
+            AddinHelper.panel = new ui.CRMPanel();
+        }
+
+        /// <summary>Ribbon command Configurar.</summary>
+        public void configure()
+        {
+            using (ui.form.ConfigurationForm form = new ui.form.ConfigurationForm())
+            {
+                form.ShowDialog();
+            }
+        }
+
+        /// <summary>
+        /// Ribbon commands Sincronizar parcial (false) and total (true): a refused stored password
+        /// is asked again, queued items are sent first, then the synchronization runs.
+        /// </summary>
+        public void synchronize(bool fullSync)
+        {
+            if (!new services.syncService().isUserAuthenticated())
+            {
+                using (ui.form.AuthenticateForm form = new ui.form.AuthenticateForm())
+                {
+                    if (form.ShowDialog() != DialogResult.OK)
+                        return;
+                }
+            }
+            if (db.model.CRMTaskSchedule.hasTaskSchedules() || db.model.CRMLeadSchedule.hasLeadSchedules() || db.model.CRMActionSchedule.hasActionSchedules())
+            {
+                using (ui.form.PreSyncronizationForm form = new ui.form.PreSyncronizationForm())
+                {
+                    form.ShowDialog();
+                    if (!form.CanStartSync)
+                        return;
+                }
+            }
+            ui.form.SyncronizationForm sync = new ui.form.SyncronizationForm();
+            sync.Show();
+            sync.startSync(fullSync);
+        }
+
+        /// <summary>
         /// Appends one line to crmlog.log in the installation folder when logging is enabled, and
         /// never throws: a failed write is retried once with the error text and then dropped.
         /// </summary>

@@ -2,7 +2,6 @@
 
 using CRMOutlook;
 using CRMOutlook.model;
-using CRMOutlook.util;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -467,6 +467,11 @@ namespace CRMOutlook.ui.form
 
         private void reportProgress(int taskNumber, bool taskStart, string taskID = "", bool taskError = false)
         {
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new Action(() => this.reportProgress(taskNumber, taskStart, taskID, taskError)));
+                return;
+            }
             if (taskError)
             {
                 this.TasksList.Items[taskNumber].SubItems[1].Text = "Erro";

@@ -1,0 +1,13 @@
+#!/usr/bin/env bash
+# Installs what is missing (Mono and Xvfb from Debian), builds the solution and runs the tests
+# under Mono on a virtual display.
+set -euo pipefail
+cd "$(dirname "$0")"
+if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null; then
+  apt-get update -qq
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete xvfb >/dev/null
+fi
+dotnet build CRMOutlook.slnx -nologo -v q
+cd tests/CRMOutlook.Tests/bin/Debug/net48
+MONO_IOMAP=all xvfb-run -a mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" \
+  CRMOutlook.Tests.dll -noshadow -parallel none "$@"
