@@ -41,6 +41,12 @@ namespace CrmServer
                     task[date] = DateTime.Today.AddDays(Convert.ToInt32(task[date])).ToString("yyyy-MM-dd");
         }
 
+        /// <summary>A collection of data.json as it stands, with what was received.</summary>
+        public List<Dictionary<string, object>> this[string collection]
+        {
+            get { return data[collection]; }
+        }
+
         public static void Main(string[] args)
         {
             int port = args.Length > 0 ? int.Parse(args[0]) : 8080;

@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using CRMOutlook.db.model;
+using CRMOutlook.services;
+using CRMOutlook.ui.form;
+using Xunit;
+using Outlook = Microsoft.Office.Interop.Outlook;
+
+namespace CRMOutlook.Tests
+{
+    public class AddinTests : IDisposable
+    {
+        private readonly Outlook.Application outlook;
+        private CrmServer.Server server;
+
+        public AddinTests()
+        {
+            outlook = TestSupport.startAddin();
+        }
+
+        public void Dispose()
+        {
+            if (server != null)
+                server.Stop();
+        }
+
+        private Outlook.Items contacts()
+        {
+            return outlook.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts).Items;
+        }
+
+        private static SyncronizationForm synchronize(bool fullSync)
+        {
+            var form = new SyncronizationForm();
+            form.Show();
+            form.startSync(fullSync);
+            TestSupport.waitFor(() => TestSupport.control<Button>(form, "btCancel").Text == "Fechar");
+            Assert.Equal("", TestSupport.control<RichTextBox>(form, "txError").Text);
+            form.Close();
+            return form;
+        }
+
+        [Fact]
+        public void StartOnAFolderWithNoDatabaseMakesItWithTheDefaultConfiguration()
+        {
+            Assert.True(AddinHelper.isConfigurationCreated(false));
+            CRMConfig config = CRMConfig.loadConfig();
+            Assert.Equal(new object[] { "usuario", "senha", "servidor:porta", "HTTPS", false, true, false },
+                new object[] { config.Login, config.Password, config.Server, config.Protocol, config.isIntegrated, config.inLead, config.inPublic });
+            Assert.Same(outlook, AddinHelper.Application);
+            Assert.Empty(AddinHelper.crmPanel().tasksList.Items);
+        }
+
+        [Fact]
+        public void TotalSynchronizationFillsTheTablesContactsListsAndPanel()
+        {
+            server = TestSupport.startServer();
+            synchronize(true);
+
+            Assert.Equal(6, CRMAccount.loadAccounts().Count);
+            Assert.Equal(new[] { "CONTA", "CONTATO" }, CRMAccountLink.loadAccounts().Select(l => l.PersonType));
+            Assert.Equal(new[] { "CNPJ", "Cidade" }, CRMAccountDetail.loadDetails(101).Select(d => d.Name));
+            Assert.Equal(2, CRMCampaign.loadCampaigns().Count);
+            Assert.Equal(new[] { "Proposta enviada" }, CRMTaskResult.loadResults(1, 11).Select(r => r.Description));
+            Assert.Equal("TRUE", CRMPreference.getPreference("REG_ACAO_FIM_TAR").Value);
+
+            var maria = contacts().OfType<Outlook.ContactItem>().Single(c => c.User1 == "201");
+            Assert.Equal(new[] { "Maria Souza", "maria.souza@horizonte.com.br", "maria@gmail.com", "Construtora Horizonte Ltda" },
+                new[] { maria.FullName, maria.Email1Address, maria.Email2Address, maria.CompanyName });
+            Assert.Equal(6, contacts().OfType<Outlook.ContactItem>().Count());
+            var lists = contacts().OfType<Outlook.DistListItem>().ToDictionary(l => l.DLName,
+                l => Enumerable.Range(1, l.MemberCount).Select(i => l.GetMember(i).Address).ToArray());
+            Assert.Equal(new[] { "joao.pereira@paodourado.com.br", "maria.souza@horizonte.com.br" }, lists["Clientes VIP"]);
+            Assert.Equal(new[] { "vendas@papelariacentral.com.br" }, lists["Fornecedores"]);
+
+            var tasks = AddinHelper.crmPanel().tasksList.Items.Cast<ListViewItem>().Select(i => i.SubItems[0].Text + " | " + i.SubItems[1].Text);
+            Assert.Equal(new[] { "Ligar para confirmar o pedido | Construtora Horizonte Ltda", "Enviar a proposta comercial | Maria Souza", "Visita técnica | Padaria Pão Dourado" }, tasks);
+            Assert.Equal("Enviar a proposta comercial", Assert.Single(CRMTask.loadTasks(1)).Description);
+
+            synchronize(true);
+            Assert.Equal(6, contacts().OfType<Outlook.ContactItem>().Count());
+            Assert.Equal(2, contacts().OfType<Outlook.DistListItem>().Count());
+        }
+
+        [Fact]
+        public void PartialSynchronizationAddsJustTheAccountThatChanged()
+        {
+            server = TestSupport.startServer();
+            synchronize(true);
+            var before = CRMAccount.loadAccounts().ToDictionary(a => a.IDCRM, a => a.ID);
+            new syncService().registerLead("Paulo Lima", "paulo@lima.com", "", "", "(11) 90000-0000");
+
+            synchronize(false);
+            var after = CRMAccount.loadAccounts();
+            var lead = Assert.Single(after, a => !before.ContainsKey(a.IDCRM));
+            Assert.Equal(new[] { "Paulo Lima", "paulo@lima.com", "LEAD" }, new[] { lead.Name, lead.Email_1, lead.PersonType });
+            Assert.All(after.Where(a => a != lead), a => Assert.Equal(before[a.IDCRM], a.ID));
+            Assert.Equal("paulo@lima.com", contacts().Find("[User1]='" + lead.IDCRM + "'") is Outlook.ContactItem c ? c.Email1Address : null);
+        }
+
+        [Fact]
+        public void PreSynchronizationSendsTheQueueAndKeepsWhatTheServerRefuses()
+        {
+            server = TestSupport.startServer();
+            string mail = Path.Combine(AddinHelper.getInstallationDir(), "mail");
+            Directory.CreateDirectory(mail);
+            CRMTaskSchedule.scheduleTask(801, 1, "Cliente contactado", "Confirmado").save();
+            CRMLeadSchedule.scheduleLead("paulo@lima.com", "Paulo Lima", "(11) 90000-0000", "", "").save();
+            foreach (int campaign in new[] { 1, 9 })
+            {
+                CRMActionSchedule action = CRMActionSchedule.scheduleTask(campaign, 1, "Proposta", campaign == 1).save();
+                action.saveContacts(new List<CRMActionEmailSchedule> { new CRMActionEmailSchedule("maria@gmail.com", 201) });
+                File.WriteAllText(Path.Combine(mail, action.ID + ".txt"), "Segue a proposta, José.");
+            }
+            File.WriteAllBytes(Path.Combine(mail, "1.zip"), new byte[] { 80, 75, 5, 6, 0, 0 });
+
+            var form = new PreSyncronizationForm();
+            form.Show();
+            TestSupport.control<Button>(form, "btPreCancel").PerformClick();
+            TestSupport.waitFor(() => TestSupport.control<Button>(form, "btPreCancel").Text == "Fechar");
+            Assert.Equal("A campanha 9 não existe no CRM.", TestSupport.control<RichTextBox>(form, "txPreError").Text);
+            Assert.False(form.CanStartSync);
+            form.Close();
+
+            Assert.Empty(CRMTaskSchedule.loadSchedules());
+            Assert.Empty(CRMLeadSchedule.loadSchedules());
+            var refused = Assert.Single(CRMActionSchedule.loadSchedules());
+            Assert.Equal(new[] { "maria@gmail.com" }, refused.loadContacts().Select(c => c.cEmail));
+            Assert.Equal(new[] { "2.txt" }, Directory.GetFiles(mail).Select(Path.GetFileName));
+            File.Delete(Path.Combine(mail, "2.txt"));
+
+            Assert.Equal(3, server["tasks"].Single(t => (int)t["idTask"] == 801)["iStatus"]);
+            Assert.Contains(server["accounts"], a => (string)a["email1"] == "paulo@lima.com");
+            var sent = Assert.Single(server["actions"]);
+            Assert.Equal(new object[] { "201", "Segue a proposta, José.", 6 }, new[] { sent["idCRM"], sent["cBody"], ((byte[])sent["file"]).Length });
+        }
+
+        [Fact]
+        public void SynchronizationWithTheIntegrationOffStopsWithItsMessage()
+        {
+            server = TestSupport.startServer(integrated: false);
+            var form = new SyncronizationForm();
+            form.Show();
+            form.startSync(true);
+            TestSupport.waitFor(() => TestSupport.control<RichTextBox>(form, "txError").Text == "A integração com o VALRELIN CRM não está ativa!");
+            System.Threading.Thread.Sleep(500);
+            Assert.Empty(CRMAccount.loadAccounts());
+            Assert.Equal("Cancelar", TestSupport.control<Button>(form, "btCancel").Text);
+            form.Close();
+        }
+    }
+}
