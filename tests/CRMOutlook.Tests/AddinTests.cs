@@ -105,32 +105,30 @@ namespace CRMOutlook.Tests
         public void PreSynchronizationSendsTheQueueAndKeepsWhatTheServerRefuses()
         {
             server = TestSupport.startServer();
-            string mail = Path.Combine(AddinHelper.getInstallationDir(), "mail");
-            Directory.CreateDirectory(mail);
+            CRMTaskSchedule.scheduleTask(999, 1, "Cliente contactado", "Tarefa apagada").save();
             CRMTaskSchedule.scheduleTask(801, 1, "Cliente contactado", "Confirmado").save();
             CRMLeadSchedule.scheduleLead("paulo@lima.com", "Paulo Lima", "(11) 90000-0000", "", "").save();
-            foreach (int campaign in new[] { 1, 9 })
-            {
-                CRMActionSchedule action = CRMActionSchedule.scheduleTask(campaign, 1, "Proposta", campaign == 1).save();
-                action.saveContacts(new List<CRMActionEmailSchedule> { new CRMActionEmailSchedule("maria@gmail.com", 201) });
-                File.WriteAllText(Path.Combine(mail, action.ID + ".txt"), "Segue a proposta, José.");
-            }
-            File.WriteAllBytes(Path.Combine(mail, "1.zip"), new byte[] { 80, 75, 5, 6, 0, 0 });
+            CRMActionSchedule action = CRMActionSchedule.scheduleTask(1, 1, "Proposta", true).save();
+            action.saveContacts(new List<CRMActionEmailSchedule> { new CRMActionEmailSchedule("maria@gmail.com", 201) });
+            string mail = Path.Combine(AddinHelper.getInstallationDir(), "mail");
+            Directory.CreateDirectory(mail);
+            File.WriteAllText(Path.Combine(mail, action.ID + ".txt"), "Segue a proposta, José.");
+            File.WriteAllBytes(Path.Combine(mail, action.ID + ".zip"), new byte[] { 80, 75, 5, 6, 0, 0 });
 
             var form = new PreSyncronizationForm();
             form.Show();
             TestSupport.control<Button>(form, "btPreCancel").PerformClick();
-            TestSupport.waitFor(() => TestSupport.control<Button>(form, "btPreCancel").Text == "Fechar");
-            Assert.Equal("A campanha 9 não existe no CRM.", TestSupport.control<RichTextBox>(form, "txPreError").Text);
+            TestSupport.waitFor(() => TestSupport.control<Button>(form, "btPreCancel").Text == "Concluido");
+            Assert.Equal(new[] { "Erro", "Ok", "Ok", "Ok" }, TestSupport.control<ListView>(form, "PreTasksList").Items.Cast<ListViewItem>().Select(i => i.SubItems[2].Text));
+            Assert.Equal("\n\nTarefa: 999: A tarefa 999 não existe no CRM.", TestSupport.control<RichTextBox>(form, "txPreError").Text);
             Assert.False(form.CanStartSync);
             form.Close();
 
-            Assert.Empty(CRMTaskSchedule.loadSchedules());
+            Assert.Equal(999, Assert.Single(CRMTaskSchedule.loadSchedules()).Task);
             Assert.Empty(CRMLeadSchedule.loadSchedules());
-            var refused = Assert.Single(CRMActionSchedule.loadSchedules());
-            Assert.Equal(new[] { "maria@gmail.com" }, refused.loadContacts().Select(c => c.cEmail));
-            Assert.Equal(new[] { "2.txt" }, Directory.GetFiles(mail).Select(Path.GetFileName));
-            File.Delete(Path.Combine(mail, "2.txt"));
+            Assert.Empty(CRMActionSchedule.loadSchedules());
+            Assert.Empty(CRMActionEmailSchedule.loadContacts(action.ID));
+            Assert.Empty(Directory.GetFiles(mail));
 
             Assert.Equal(3, server["tasks"].Single(t => (int)t["idTask"] == 801)["iStatus"]);
             Assert.Contains(server["accounts"], a => (string)a["email1"] == "paulo@lima.com");

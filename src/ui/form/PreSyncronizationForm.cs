@@ -175,7 +175,7 @@ namespace CRMOutlook.ui.form
                                     pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count);
                                     continue;
                                 }
-                                catch (SystemException e)
+                                catch (Exception e)
                                 {
                                     reportProgress(i, false, true);
                                     showError("Tarefa: " + t.Task + ": " + e.Message);
@@ -202,7 +202,7 @@ namespace CRMOutlook.ui.form
                                     pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count);
                                     continue;
                                 }
-                                catch (SystemException e)
+                                catch (Exception e)
                                 {
                                     reportProgress(i, false, true);
                                     showError("Lead: " + t.Email + ": " + e.Message);
@@ -259,7 +259,7 @@ namespace CRMOutlook.ui.form
                                     reportProgress(i, false);
                                     pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count);
                                 }
-                                catch (SystemException e)
+                                catch (Exception e)
                                 {
                                     reportProgress(i, false, true);
                                     showError("Ação: " + t.Subject + ": " + e.Message);
