@@ -1,11 +1,11 @@
 #!/usr/bin/env bash
-# Installs what is missing (Mono and Xvfb from Debian), builds the solution and runs the tests
+# Installs what is missing (Mono, Xvfb and xauth from Debian), builds the solution and runs the tests
 # under Mono on a virtual display.
 set -euo pipefail
 cd "$(dirname "$0")"
-if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null; then
+if ! command -v mono >/dev/null || ! command -v xvfb-run >/dev/null || ! command -v xauth >/dev/null; then
   apt-get update -qq
-  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete xvfb >/dev/null
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq mono-complete xvfb xauth >/dev/null
 fi
 dotnet build CRMOutlook.slnx -nologo -v q
 cd tests/CRMOutlook.Tests/bin/Debug/net48

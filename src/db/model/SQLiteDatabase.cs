@@ -46,23 +46,20 @@ namespace CRMOutlook.db.model
             }
         }
 
-        public bool Insert(String tableName, Dictionary<String, String> data)
+        public void Insert(String tableName, Dictionary<String, String> data)
         {
             ExecuteNonQuery(insertSql(tableName, data), data);
-            return true;
         }
 
         /// <summary>An update that matches no row is no error.</summary>
-        public bool Update(String tableName, Dictionary<String, String> data, String where)
+        public void Update(String tableName, Dictionary<String, String> data, String where)
         {
             ExecuteNonQuery(updateSql(tableName, data, where), data);
-            return true;
         }
 
-        public bool Delete(String tableName, String where)
+        public void Delete(String tableName, String where)
         {
             ExecuteNonQuery(deleteSql(tableName, where));
-            return true;
         }
 
         internal static int execute(SQLiteConnection cnn, string sql, Dictionary<String, String> data)
