@@ -137,6 +137,22 @@ namespace CRMOutlook.Tests
         }
 
         [Fact]
+        public void AuthenticationSavesTheNewPasswordWhenTheServerAcceptsIt()
+        {
+            server = TestSupport.startServer(password: "antiga");
+            Assert.False(new syncService().isUserAuthenticated());
+
+            var form = new AuthenticateForm();
+            form.Show();
+            Assert.StartsWith("A senha armazenada foi recusada", TestSupport.control<Label>(form, "label1").Text);
+            TestSupport.control<TextBox>(form, "txPassword").Text = "ana123";
+            TestSupport.control<Button>(form, "btConfirm").PerformClick();
+
+            Assert.Equal(DialogResult.OK, form.DialogResult);
+            Assert.True(new syncService().isUserAuthenticated());
+        }
+
+        [Fact]
         public void SynchronizationWithTheIntegrationOffStopsWithItsMessage()
         {
             server = TestSupport.startServer(integrated: false);
