@@ -32,7 +32,7 @@ namespace CRMOutlook.Tests
             return outlook.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts).Items;
         }
 
-        private static SyncronizationForm synchronize(bool fullSync)
+        private static void synchronize(bool fullSync)
         {
             var form = new SyncronizationForm();
             form.Show();
@@ -40,7 +40,6 @@ namespace CRMOutlook.Tests
             TestSupport.waitFor(() => TestSupport.control<Button>(form, "btCancel").Text == "Fechar");
             Assert.Equal("", TestSupport.control<RichTextBox>(form, "txError").Text);
             form.Close();
-            return form;
         }
 
         [Fact]
