@@ -53,7 +53,7 @@ namespace CRMOutlook.ui.form
             _leadSchedules = CRMLeadSchedule.loadSchedules();
             _actionSchedules = CRMActionSchedule.loadSchedules();
 
-            populateSchedules(clearErrors);
+            onFormThread(() => populateSchedules(clearErrors));
         }
 
         /// <summary>
@@ -131,14 +131,14 @@ namespace CRMOutlook.ui.form
                     // after a failed precondition. Only these two checks observe the token, so
                     // once sending starts, cancelling does not stop the loop.
                     if (cancelToken.IsCancellationRequested) return;
-                    pbPreTaskProgress.Increment(5);
+                    onFormThread(() => pbPreTaskProgress.Increment(5));
                     if (!config.isIntegrated)
                     {
                         showError("A integração com o VALRELIN CRM não está ativa!");
                         cancel();
                     }
                     if (cancelToken.IsCancellationRequested) return;
-                    pbPreTaskProgress.Increment(5);
+                    onFormThread(() => pbPreTaskProgress.Increment(5));
                 }
                 catch (SystemException e)
                 {
@@ -149,7 +149,7 @@ namespace CRMOutlook.ui.form
                 try
                 {
                     syncService sync = new syncService();
-                    pbPreTaskProgress.Increment(5);
+                    onFormThread(() => pbPreTaskProgress.Increment(5));
                     // The list items are walked rather than the loaded schedules, so unchecked
                     // items are neither sent nor deleted and remain stored for a later run.
                     foreach (ListViewItem i in PreTasksList.Items)
@@ -172,7 +172,7 @@ namespace CRMOutlook.ui.form
                                     // or not, using integer division. With 7 items each adds 12,
                                     // so 84 of the 90. The loop body never runs on an empty list,
                                     // so there is no division by zero.
-                                    pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count);
+                                    onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
                                     continue;
                                 }
                                 catch (Exception e)
@@ -180,7 +180,7 @@ namespace CRMOutlook.ui.form
                                     reportProgress(i, false, true);
                                     showError("Tarefa: " + t.Task + ": " + e.Message);
                                     canStartSync = false;
-                                    pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count);
+                                    onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
                                     continue;
                                 }
                             }
@@ -199,7 +199,7 @@ namespace CRMOutlook.ui.form
                                     }
                                     AddinHelper.deleteRecord(t.ID, CRMLeadSchedule._TNAME);
                                     reportProgress(i, false);
-                                    pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count);
+                                    onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
                                     continue;
                                 }
                                 catch (Exception e)
@@ -207,7 +207,7 @@ namespace CRMOutlook.ui.form
                                     reportProgress(i, false, true);
                                     showError("Lead: " + t.Email + ": " + e.Message);
                                     canStartSync = false;
-                                    pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count);
+                                    onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
                                     continue;
                                 }
                             }
@@ -257,28 +257,34 @@ namespace CRMOutlook.ui.form
                                         AddinHelper.deleteZipEmail(t.ID.ToString(), false);
                                     }
                                     reportProgress(i, false);
-                                    pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count);
+                                    onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
                                 }
                                 catch (Exception e)
                                 {
                                     reportProgress(i, false, true);
                                     showError("Ação: " + t.Subject + ": " + e.Message);
                                     canStartSync = false;
-                                    pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count);
+                                    onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
                                 }
                             }
                         }
                     }
                     // The bar's default maximum of 100 caps this, so it always ends full whatever
                     // remainder the per-item shares left.
-                    pbPreTaskProgress.Increment(100);
-                    btPreCancel.Text = "Concluido";
+                    onFormThread(() =>
+                    {
+                        pbPreTaskProgress.Increment(100);
+                        btPreCancel.Text = "Concluido";
+                    });
                 }
                 catch (Exception ee)
                 {
-                    pbPreTaskProgress.Increment(100);
-                    txPreError.Text = ee.Message;
-                    btPreCancel.Text = "Fechar";
+                    onFormThread(() =>
+                    {
+                        pbPreTaskProgress.Increment(100);
+                        txPreError.Text = ee.Message;
+                        btPreCancel.Text = "Fechar";
+                    });
                     canStartSync = false;
                     // The schedules are reloaded from storage so the list shows only what is still
                     // unsent. Errors are kept rather than cleared.
@@ -292,6 +298,11 @@ namespace CRMOutlook.ui.form
         /// </summary>
         private void reportProgress(ListViewItem item, bool taskStart, bool taskError = false)
         {
+            if (InvokeRequired)
+            {
+                Invoke(new Action(() => reportProgress(item, taskStart, taskError)));
+                return;
+            }
             if(taskError)
             {
                 item.SubItems[2].Text = "Erro";
@@ -307,10 +318,24 @@ namespace CRMOutlook.ui.form
 
         private void showError(String msg)
         {
+            if (InvokeRequired)
+            {
+                Invoke(new Action(() => showError(msg)));
+                return;
+            }
             tcPreTabs.SelectTab(1);
             // Each message is prefixed with two newlines, so even the first one is preceded by
             // blank lines. The Errors tab is brought forward.
             txPreError.Text = txPreError.Text + "\n\n" + msg;
+        }
+
+        /// <summary>Runs a change to the form's controls on the form's thread, as the worker thread may not make it.</summary>
+        private void onFormThread(Action action)
+        {
+            if (InvokeRequired)
+                Invoke(action);
+            else
+                action();
         }
 
         /// <summary>

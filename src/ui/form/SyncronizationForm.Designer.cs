@@ -58,10 +58,13 @@ namespace CRMOutlook.ui.form
                     TaskCount(crmConfig.inPublic, fullSync);
 
                     //Selecionando primeira aba
-                    this.tcTabs.SelectTab(0);
-                    this.TasksList.Items.Clear();
-                    this.txError.Text = "";
-                    this.RunningTaskLabel.Text = string.Format(this._runningTasksLabel, 0, this.taskCount);
+                    this.onFormThread(() =>
+                    {
+                        this.tcTabs.SelectTab(0);
+                        this.TasksList.Items.Clear();
+                        this.txError.Text = "";
+                        this.RunningTaskLabel.Text = string.Format(this._runningTasksLabel, 0, this.taskCount);
+                    });
 
                     this.reportProgress(taskNumber, true, "Verificando conexão do Outlook");
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Verificando conexão do Outlook");
@@ -70,7 +73,7 @@ namespace CRMOutlook.ui.form
                     {
                         var msg = "Não é possível realizar a operação pois o Outlook está em modo offline!";
                         Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "ERROR: " + msg);
-                        txError.Text = msg;
+                        this.onFormThread(() => txError.Text = msg);
                         this.cancelTokenSource.Cancel();
                     }
                     if (cancelToken.IsCancellationRequested)
@@ -86,7 +89,7 @@ namespace CRMOutlook.ui.form
                     {
                         var msg = "A integração com o VALRELIN CRM não está ativa!";
                         Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "ERROR: " + msg);
-                        txError.Text = msg;
+                        this.onFormThread(() => txError.Text = msg);
                         this.cancelTokenSource.Cancel();
                     }
                     if (cancelToken.IsCancellationRequested)
@@ -103,7 +106,7 @@ namespace CRMOutlook.ui.form
 
                 try
                 {
-                    this.pbTaskProgress.Increment(5);
+                    this.onFormThread(() => this.pbTaskProgress.Increment(5));
 
                     var syncService = new services.syncService();
                     System.Collections.Generic.IEnumerable<model.preference> preferences = null;
@@ -138,7 +141,7 @@ namespace CRMOutlook.ui.form
 
                     this.reportProgress(taskNumber, false);
 
-                    this.pbTaskProgress.Increment(5);
+                    this.onFormThread(() => this.pbTaskProgress.Increment(5));
                     this.reportProgress(++taskNumber, true, "Buscando as preferências");
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Buscando as preferências");
 
@@ -148,7 +151,7 @@ namespace CRMOutlook.ui.form
 
                     this.reportProgress(taskNumber, false);
 
-                    this.pbTaskProgress.Increment(5);
+                    this.onFormThread(() => this.pbTaskProgress.Increment(5));
                     this.reportProgress(++taskNumber, true, "Processando as preferências");
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Processando as preferências");
 
@@ -163,7 +166,7 @@ namespace CRMOutlook.ui.form
 
                     this.reportProgress(taskNumber, false);
 
-                    this.pbTaskProgress.Increment(5);
+                    this.onFormThread(() => this.pbTaskProgress.Increment(5));
                     this.reportProgress(++taskNumber, true, "Buscando as contas");
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Buscando as contas");
 
@@ -174,7 +177,7 @@ namespace CRMOutlook.ui.form
                     this.reportProgress(taskNumber, false);
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, " Total de contas: " + (accounts != null ? accounts.Count() : 0));
 
-                    this.pbTaskProgress.Increment(5);
+                    this.onFormThread(() => this.pbTaskProgress.Increment(5));
                     this.reportProgress(++taskNumber, true, "Processando as contas");
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Processando as contas");
 
@@ -209,7 +212,7 @@ namespace CRMOutlook.ui.form
 
                     this.reportProgress(taskNumber, false);
 
-                    this.pbTaskProgress.Increment(5);
+                    this.onFormThread(() => this.pbTaskProgress.Increment(5));
                     this.reportProgress(++taskNumber, true, "Processando os vínculos");
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Processando os vínculos");
 
@@ -240,7 +243,7 @@ namespace CRMOutlook.ui.form
 
                     this.reportProgress(taskNumber, false);
 
-                    this.pbTaskProgress.Increment(5);
+                    this.onFormThread(() => this.pbTaskProgress.Increment(5));
                     this.reportProgress(++taskNumber, true, "Buscando o detalhamento das contas");
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Buscando o detalhamento das contas");
 
@@ -250,7 +253,7 @@ namespace CRMOutlook.ui.form
 
                     this.reportProgress(taskNumber, false);
 
-                    this.pbTaskProgress.Increment(5);
+                    this.onFormThread(() => this.pbTaskProgress.Increment(5));
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Processando o detalhamento das contas");
                     this.reportProgress(++taskNumber, true, "Processando o detalhamento das contas");
 
@@ -276,7 +279,7 @@ namespace CRMOutlook.ui.form
 
                     this.reportProgress(taskNumber, false);
 
-                    this.pbTaskProgress.Increment(5);
+                    this.onFormThread(() => this.pbTaskProgress.Increment(5));
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Buscando as tarefas");
                     this.reportProgress(++taskNumber, true, "Buscando as tarefas");
 
@@ -286,7 +289,7 @@ namespace CRMOutlook.ui.form
 
                     this.reportProgress(taskNumber, false);
 
-                    this.pbTaskProgress.Increment(5);
+                    this.onFormThread(() => this.pbTaskProgress.Increment(5));
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Processando as tarefas");
                     this.reportProgress(++taskNumber, true, "Processando as tarefas");
 
@@ -316,7 +319,7 @@ namespace CRMOutlook.ui.form
 
                     this.reportProgress(taskNumber, false);
 
-                    this.pbTaskProgress.Increment(5);
+                    this.onFormThread(() => this.pbTaskProgress.Increment(5));
                     this.reportProgress(++taskNumber, true, "Buscando os resultados para as tarefas");
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Buscando os resultados para as tarefas");
 
@@ -328,7 +331,7 @@ namespace CRMOutlook.ui.form
 
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, " Total de resultados das tarefas: " + (tasksResults != null ? tasksResults.Count() : 0));
 
-                    this.pbTaskProgress.Increment(5);
+                    this.onFormThread(() => this.pbTaskProgress.Increment(5));
                     this.reportProgress(++taskNumber, true, "Processando os resultados para as tarefas");
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Processando os resultados para as tarefas");
 
@@ -346,7 +349,7 @@ namespace CRMOutlook.ui.form
 
                     this.reportProgress(taskNumber, false);
 
-                    this.pbTaskProgress.Increment(5);
+                    this.onFormThread(() => this.pbTaskProgress.Increment(5));
                     this.reportProgress(++taskNumber, true, "Buscando as campanhas");
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Buscando as campanhas");
 
@@ -360,7 +363,7 @@ namespace CRMOutlook.ui.form
 
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, " Total de campanhas: " + (campaigns != null ? campaigns.Count() : 0));
 
-                    this.pbTaskProgress.Increment(5);
+                    this.onFormThread(() => this.pbTaskProgress.Increment(5));
                     this.reportProgress(++taskNumber, true, "Processando as campanhas");
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Processando as campanhas");
 
@@ -380,7 +383,7 @@ namespace CRMOutlook.ui.form
 
                     if (crmConfig.inPublic && fullSync)
                     {
-                        this.pbTaskProgress.Increment(5);
+                        this.onFormThread(() => this.pbTaskProgress.Increment(5));
                         this.reportProgress(++taskNumber, true, "Buscando os públicos");
                         Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Buscando os públicos");
 
@@ -392,7 +395,7 @@ namespace CRMOutlook.ui.form
 
                         Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, " Total de públicos: " + (public_ != null ? public_.Count() : 0));
 
-                        this.pbTaskProgress.Increment(10);
+                        this.onFormThread(() => this.pbTaskProgress.Increment(10));
                         this.reportProgress(++taskNumber, true, "Processando os públicos");
                         Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Processando os públicos");
 
@@ -414,7 +417,7 @@ namespace CRMOutlook.ui.form
 
                         this.reportProgress(taskNumber, false);
 
-                        this.pbTaskProgress.Increment(10);
+                        this.onFormThread(() => this.pbTaskProgress.Increment(10));
                         this.reportProgress(++taskNumber, true, "Gerando as listas de distribuição");
                         Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Gerando as listas de distribuição");
                         db.model.CRMPublic.createDistLists();
@@ -427,9 +430,9 @@ namespace CRMOutlook.ui.form
 
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "End.");
 
-                    this.pbTaskProgress.Increment(100);
+                    this.onFormThread(() => this.pbTaskProgress.Increment(100));
                     AddinHelper.crmPanel().syncCompleted();
-                    this.btCancel.Text = "Fechar";
+                    this.onFormThread(() => this.btCancel.Text = "Fechar");
 
                 } catch (System.Exception e)
                 {
@@ -437,11 +440,14 @@ namespace CRMOutlook.ui.form
 
                     if (taskNumber > 0)
                         this.reportProgress(taskNumber, false, "", true);
-                    this.pbTaskProgress.Increment(100);
+                    this.onFormThread(() => this.pbTaskProgress.Increment(100));
 
 
-                    this.txError.Text = e.Message + "\n\n Erro de suporte: \n\n" + (e.InnerException != null ? e.InnerException.ToString() : "");
-                    this.btCancel.Text = "Fechar";
+                    this.onFormThread(() =>
+                    {
+                        this.txError.Text = e.Message + "\n\n Erro de suporte: \n\n" + (e.InnerException != null ? e.InnerException.ToString() : "");
+                        this.btCancel.Text = "Fechar";
+                    });
                 }
 
             }, cancelToken);
@@ -463,6 +469,15 @@ namespace CRMOutlook.ui.form
         {
             this.tcTabs.SelectTab(1);
             this.txError.Text = msg;
+        }
+
+        /// <summary>Runs a change to the form's controls on the form's thread, as the worker thread may not make it.</summary>
+        private void onFormThread(Action action)
+        {
+            if (this.InvokeRequired)
+                this.Invoke(action);
+            else
+                action();
         }
 
         private void reportProgress(int taskNumber, bool taskStart, string taskID = "", bool taskError = false)
