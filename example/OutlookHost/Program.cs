@@ -1,6 +1,6 @@
 // Does Outlook's part of starting the add-in, since Outlook can't be had here: it makes the Outlook
 // stand-in's Application, starts the add-in, shows a button for each of its ribbon commands, its
-// CRM panel, and the Contacts folder's items, listed again whenever the window is activated.
+// CRM panel, and the Contacts folder's items, listed again every two seconds.
 using System;
 using System.Linq;
 using System.Windows.Forms;
@@ -28,7 +28,8 @@ static class Program
         ribbon.Controls.Add(command("Sincronizar parcial", () => addin.synchronize(false)));
         ribbon.Controls.Add(command("Sincronizar total", () => addin.synchronize(true)));
         window.Controls.AddRange(new Control[] { contacts, panel, ribbon });
-        window.Activated += (sender, e) => listContacts(outlook, contacts);
+        var relist = new Timer { Interval = 2000, Enabled = true };
+        relist.Tick += (sender, e) => listContacts(outlook, contacts);
         Application.Run(window);
     }
 
