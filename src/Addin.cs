@@ -76,15 +76,22 @@ namespace CRMOutlook
                 string logPath = AddinHelper.getInstallationDir() + "\\crmlog.config";
                 if (System.IO.File.Exists(logPath))
                 {
-                    System.Xml.XmlDocument document = new System.Xml.XmlDocument();
-                    // With no resolver, loading the document fetches no external DTDs or entities.
-                    document.XmlResolver = null;
-                    document.Load(logPath);
-                    System.Xml.XmlNode logState = document.GetElementsByTagName("CRMLOG")[0];
-                    // Only the first CRMLOG element counts, compared case-insensitively.
-                    if (logState != null && logState.InnerText.ToLower() == "true")
+                    try
                     {
-                        Environment.SetEnvironmentVariable(envKeyLog, "true");
+                        System.Xml.XmlDocument document = new System.Xml.XmlDocument();
+                        // With no resolver, loading the document fetches no external DTDs or entities.
+                        document.XmlResolver = null;
+                        document.Load(logPath);
+                        System.Xml.XmlNode logState = document.GetElementsByTagName("CRMLOG")[0];
+                        // Only the first CRMLOG element counts, compared case-insensitively.
+                        if (logState != null && logState.InnerText.ToLower() == "true")
+                        {
+                            Environment.SetEnvironmentVariable(envKeyLog, "true");
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        //Ignore: logging stays off
                     }
                 }
             }

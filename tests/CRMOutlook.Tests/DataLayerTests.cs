@@ -27,6 +27,21 @@ namespace CRMOutlook.Tests
             CRMConfig loaded = CRMConfig.loadConfig();
             Assert.Equal(new object[] { "ana", "senha", "crm.local:8080", "HTTP", true, false, true },
                 new object[] { loaded.Login, loaded.Password, loaded.Server, loaded.Protocol, loaded.isIntegrated, loaded.inSupplier, loaded.inAccount });
+            Assert.DoesNotContain("senha", (string)new SQLiteDatabase().GetDataTable("SELECT PASSWORD FROM " + CRMConfig._TNAME).Rows[0][0]);
+        }
+
+        [Fact]
+        public void AccountsAreFoundByAnEmailWithAnApostrophe()
+        {
+            DBManager manager = new DBManager();
+            new CRMAccount { IDCRM = 7, Name = "Ana O'Neil", Email_1 = "Ana.O'Neil@x.com" }.save(true, manager);
+            new CRMAccountLink { IDCRM = 8, Name = "Ana O'Neil", Email_2 = "ana.o'neil@x.com" }.save(true, manager);
+            manager.commit();
+
+            Assert.Equal(7, Assert.Single(CRMAccount.getAccountsByEmail(" ana.o'neil@X.com")).IDCRM);
+            Assert.True(CRMAccount.isCRMAccountOnAddin("ana.o'neil@x.com"));
+            Assert.Equal(8, Assert.Single(CRMAccountLink.getAccountsByEmail("ana.o'neil@x.com")).IDCRM);
+            Assert.True(CRMAccountLink.isCRMAccountLinkOnAddin("ana.o'neil@x.com"));
         }
 
         [Fact]
@@ -75,7 +90,8 @@ namespace CRMOutlook.Tests
         {
             string dir = AddinHelper.getInstallationDir();
             string log = Path.Combine(dir, "crmlog.log");
-            foreach (string state in new[] { "false", "TRUE" })
+            // A malformed config ("true</CRMLOG>") leaves logging off and throws nothing.
+            foreach (string state in new[] { "false", "true</CRMLOG>", "TRUE" })
             {
                 File.Delete(log);
                 File.WriteAllText(Path.Combine(dir, "crmlog.config"), "<config><CRMLOG>" + state + "</CRMLOG></config>");

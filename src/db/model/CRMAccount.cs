@@ -233,7 +233,7 @@ namespace CRMOutlook.db.model
             List<CRMAccount> accountsFound = new List<CRMAccount>();
             try
             {
-                email = email.Replace("'", "").Trim().ToLower();
+                email = email.Trim().ToLower().Replace("'", " ");
                 DataTable results = new SQLiteDatabase().GetDataTable("SELECT * FROM " + _TNAME +
                     " WHERE EMAIL_1 = '" + email + "' OR EMAIL_2 = '" + email + "' ORDER BY NAME COLLATE NOCASE");
                 foreach (DataRow r in results.Rows)
@@ -292,7 +292,7 @@ namespace CRMOutlook.db.model
                 MAPIFolder folder = AddinHelper.Application.Session.GetDefaultFolder(OlDefaultFolders.olFolderContacts);
                 if (folder != null && folder.Items != null && folder.Items.Count > 0) // -- olFolderContacts
                 {
-                    contact = (ContactItem)folder.Items.Find(String.Format("[Email1Address]='{0}'", email));
+                    contact = (ContactItem)folder.Items.Find(String.Format("[Email1Address]='{0}'", email.Replace("'", "''")));
                     if (contact != null)
                     {
                         Addin.WriteLog(MethodBase.GetCurrentMethod().DeclaringType.Name,
@@ -300,7 +300,7 @@ namespace CRMOutlook.db.model
                             "Contact found (email1): " + email);
                         return contact;
                     }
-                    contact = (ContactItem)folder.Items.Find(String.Format("[Email2Address]='{0}'", email));
+                    contact = (ContactItem)folder.Items.Find(String.Format("[Email2Address]='{0}'", email.Replace("'", "''")));
                     if (contact != null)
                     {
                         Addin.WriteLog(MethodBase.GetCurrentMethod().DeclaringType.Name,
@@ -312,7 +312,7 @@ namespace CRMOutlook.db.model
                 folder = AddinHelper.Application.Session.GetDefaultFolder(OlDefaultFolders.olFolderSuggestedContacts);
                 if (folder != null && folder.Items != null && folder.Items.Count > 0)
                 {
-                    contact = (ContactItem)folder.Items.Find(String.Format("[Email1Address]='{0}'", email));
+                    contact = (ContactItem)folder.Items.Find(String.Format("[Email1Address]='{0}'", email.Replace("'", "''")));
                     if (contact != null)
                     {
                         Addin.WriteLog(MethodBase.GetCurrentMethod().DeclaringType.Name,
@@ -320,7 +320,7 @@ namespace CRMOutlook.db.model
                             "Contact found (email1): " + email);
                         return contact;
                     }
-                    contact = (ContactItem)folder.Items.Find(String.Format("[Email2Address]='{0}'", email));
+                    contact = (ContactItem)folder.Items.Find(String.Format("[Email2Address]='{0}'", email.Replace("'", "''")));
                     if (contact != null)
                     {
                         Addin.WriteLog(MethodBase.GetCurrentMethod().DeclaringType.Name,
@@ -477,7 +477,7 @@ namespace CRMOutlook.db.model
                     "Init. Email: " + email);
             try
             {
-                email = email.Replace("'", "").Trim().ToLower();
+                email = email.Trim().ToLower().Replace("'", " ");
                 DataTable results = new SQLiteDatabase().GetDataTable("SELECT ID FROM " + _TNAME +
                     " WHERE EMAIL_1 = '" + email + "'" + " LIMIT 1");
                 if (results.Rows.Count > 0)

@@ -188,8 +188,9 @@ namespace CRMOutlook.db.model
                 dictionary.Add("ID_CRM", IDCRM.ToString());
                 dictionary.Add("ID_ERP", IDERP);
                 dictionary.Add("NAME", Name.Replace("'", " "));
-                // E-mails are stored trimmed and lower-cased so the lookups, which trim and
-                // lower-case their argument the same way, can compare with plain equality in SQL.
+                // E-mails are stored trimmed, lower-cased and with apostrophes as spaces so the
+                // lookups, which change their argument the same way, can compare with plain
+                // equality in SQL.
                 dictionary.Add("EMAIL_1", Email_1.Trim().ToLower().Replace("'", " "));
                 dictionary.Add("EMAIL_2", Email_2.Trim().ToLower().Replace("'", " "));
                 dictionary.Add("P_TYPE", PersonType);
@@ -275,7 +276,7 @@ namespace CRMOutlook.db.model
 
             try
             {
-                email = email.Replace("'", "").Trim().ToLower();
+                email = email.Trim().ToLower().Replace("'", " ");
                 DataTable _myTable = new SQLiteDatabase().GetDataTable("SELECT * FROM " + CRMAccountLink._TNAME + " WHERE EMAIL_1 = '" + email + "' OR EMAIL_2 = '" + email + "' ORDER BY NAME COLLATE NOCASE");
 
                 foreach (DataRow row in _myTable.Rows)
@@ -437,7 +438,7 @@ namespace CRMOutlook.db.model
             {
                 // A null email throws NullReferenceException here, which is logged, shown to the
                 // user and rethrown.
-                email = email.Replace("'", "").Trim().ToLower();
+                email = email.Trim().ToLower().Replace("'", " ");
 
                 // EMAIL_1 is checked first and EMAIL_2 only when that finds nothing, so the result
                 // is true if either column holds the address.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Reflection;
 using System.Security.Cryptography;
+using System.Text;
 using System.Windows.Forms;
 
 namespace CRMOutlook.db.model
@@ -126,7 +127,8 @@ namespace CRMOutlook.db.model
 
                 Dictionary<String, String> cfg = new Dictionary<String, String>();
                 cfg.Add("LOGIN", this.Login);
-                cfg.Add("PASSWORD", this.Password);
+                // The password is kept protected for the Windows user (DPAPI), never in plain text.
+                cfg.Add("PASSWORD", Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(this.Password), null, DataProtectionScope.CurrentUser)));
                 cfg.Add("ADDRESS", this.Server);
                 // Flags are stored as 1 or 0 to match loadConfig, which treats any value other
                 // than "0" as true.
@@ -172,7 +174,7 @@ namespace CRMOutlook.db.model
                 foreach (DataRow row in datTabela.Rows)
                 {
                     conf.Login = row["LOGIN"].ToString();
-                    conf.Password = row["PASSWORD"].ToString();
+                    conf.Password = unprotectPassword(row["PASSWORD"].ToString());
                     conf.Server = row["ADDRESS"].ToString();
                     conf.inAccount = (row["IN_ACCOUNT"].ToString() == "0" ? false : true);
                     conf.inLead = (row["IN_LEAD"].ToString() == "0" ? false : true);
@@ -191,6 +193,26 @@ namespace CRMOutlook.db.model
             }
             Addin.WriteLog(MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, "End.");       
             return conf;
+        }
+
+        /// <summary>
+        /// The password that save protected; a value stored in plain text, as the seeded default or
+        /// a row saved before, is read as it is.
+        /// </summary>
+        private static string unprotectPassword(string stored)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(stored), null, DataProtectionScope.CurrentUser));
+            }
+            catch (FormatException)
+            {
+                return stored;
+            }
+            catch (CryptographicException)
+            {
+                return stored;
+            }
         }
 
         /// <summary>
