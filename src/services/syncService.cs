@@ -237,6 +237,8 @@ namespace CRMOutlook.services
 
                 reader = new System.IO.StreamReader(webex.Response.GetResponseStream());
                 objectData = reader.ReadToEnd();
+                // Closing the reader closes the error response, which frees its connection.
+                reader.Close();
                 // The text is re-encoded as UTF-8 because DataContractJsonSerializer reads bytes,
                 // not strings. This keeps parsing independent of whatever encoding the
                 // StreamReader detected.
@@ -301,6 +303,8 @@ namespace CRMOutlook.services
                 // The caller only sees false, so a wrong password and an unreachable server look
                 // the same. Only the log tells them apart.
                 Addin.WriteLog(MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, webex.Message);
+                if (webex.Response != null)
+                    webex.Response.Close();
                 return false;
             }
             catch (Exception e)

@@ -173,7 +173,7 @@ namespace CRMOutlook.db.model
                     MethodBase.GetCurrentMethod().Name,
                     "ERROR: " + ex.Message + " - " + (ex.InnerException != null ? ex.InnerException.ToString() : ""));
                 MessageBox.Show("The following error has occurred:\n\n" + ex.Message.ToString() + "\n\n");
-                return accountFound;
+                throw;
             }
         }
         static CRMAccountDetail convertDataRowToCRMAccountDetail(DataRow r)

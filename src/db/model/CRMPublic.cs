@@ -70,6 +70,7 @@ namespace CRMOutlook.db.model {
             } catch (Exception e) {
                 Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "ERROR: " + e.Message + " - " + ((e.InnerException != null) ? e.InnerException.ToString() : ""));
                 MessageBox.Show("The following error has occurred:\n\n" + e.Message.ToString() + "\n\n");
+                throw;
             }
             return this;
         }
@@ -176,20 +177,19 @@ namespace CRMOutlook.db.model {
                     foreach (Outlook.DistListItem i_dl in listDL) {
                         Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, i_dl.ToString());
                         Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "DLName: " + i_dl.DLName);
-                        // The match is on the exact, case-sensitive DLName; only the first list
-                        // with that name is deleted, so any further duplicates stay in the folder.
+                        // The match is on the exact, case-sensitive DLName; every list with that
+                        // name is deleted.
                         if (i_dl.DLName == pub.Name) {
                             Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Delete local pub");
                             local_dl = i_dl;
-                            break;
                         }
-                    }
 
-                    if (local_dl != null) {
-                        Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Delete local pub init");
-                        local_dl.Delete();
-                        Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Delete local pub ok");
-                        local_dl = null;
+                        if (local_dl != null) {
+                            Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Delete local pub init");
+                            local_dl.Delete();
+                            Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Delete local pub ok");
+                            local_dl = null;
+                        }
                     }
 
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Create pub");

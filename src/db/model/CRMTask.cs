@@ -218,8 +218,8 @@ namespace CRMOutlook.db.model {
         }
 
         /// <summary>
-        /// Returns the last matching row if several share the CRM ID, or null when none match or
-        /// the query fails.
+        /// Returns the last matching row if several share the CRM ID, or null when none match; a
+        /// failed query is shown and thrown.
         /// </summary>
         public static CRMTask hasTaskByIDCRM(string idCRM) {
             CRMTask ctr = null;
@@ -234,7 +234,7 @@ namespace CRMOutlook.db.model {
             } catch (Exception e) {
                 MessageBox.Show("The following error has occurred:\n\n" + e.Message.ToString() + "\n\n");
                 Addin.WriteLog("CRMTasks", "hasTaskByIDCRM()", "ERROR: " + e.Message);
-                return ctr;
+                throw;
             }
         }
 
