@@ -152,6 +152,34 @@ namespace CRMOutlook.Tests
         }
 
         [Fact]
+        public void ClosingTheSynchronizationWhileItRunsStopsItWithNoError()
+        {
+            server = TestSupport.startServer();
+            string dir = AddinHelper.getInstallationDir();
+            File.WriteAllText(Path.Combine(dir, "crmlog.config"), "<config><CRMLOG>true</CRMLOG></config>");
+            Environment.SetEnvironmentVariable("LogCRMOutlook", null);
+            File.Delete(Path.Combine(dir, "crmlog.log"));
+            try
+            {
+                var form = new SyncronizationForm();
+                form.Show();
+                form.startSync(true);
+                TestSupport.waitFor(() => TestSupport.control<ListView>(form, "TasksList").Items.Count > 3);
+                form.Close();
+                var clock = System.Diagnostics.Stopwatch.StartNew();
+                while (clock.Elapsed < TimeSpan.FromSeconds(2))
+                    Application.DoEvents();
+                Assert.DoesNotContain("ERROR", File.ReadAllText(Path.Combine(dir, "crmlog.log")));
+                Assert.Empty(CRMTask.loadTasks());
+            }
+            finally
+            {
+                File.Delete(Path.Combine(dir, "crmlog.config"));
+                Environment.SetEnvironmentVariable("LogCRMOutlook", null);
+            }
+        }
+
+        [Fact]
         public void SynchronizationWithTheIntegrationOffStopsWithItsMessage()
         {
             server = TestSupport.startServer(integrated: false);

@@ -142,130 +142,133 @@ namespace CRMOutlook.ui.form
                 }
                 catch (SystemException e)
                 {
-                    // An exception from the precondition checks is swallowed here, and sending
-                    // still proceeds.
+                    // An exception from the precondition checks is shown and stops the run, as a
+                    // failed check does.
                     e.ToString();
+                    showError(e.Message);
+                    cancel();
+                    return;
                 }
                 try
                 {
                     syncService sync = new syncService();
                     onFormThread(() => pbPreTaskProgress.Increment(5));
-                    // The list items are walked rather than the loaded schedules, so unchecked
-                    // items are neither sent nor deleted and remain stored for a later run.
-                    foreach (ListViewItem i in PreTasksList.Items)
+                    // The checked list items, taken on the form's thread, are walked rather than
+                    // the loaded schedules, so unchecked items are neither sent nor deleted and
+                    // remain stored for a later run.
+                    ListViewItem[] items = null;
+                    onFormThread(() => items = PreTasksList.Items.Cast<ListViewItem>().Where(item => item.Checked).ToArray());
+                    foreach (ListViewItem i in items)
                     {
-                        if (i.Checked)
+                        if (i.Tag is CRMTaskSchedule)
                         {
-                            if (i.Tag is CRMTaskSchedule)
+                            CRMTaskSchedule t = (CRMTaskSchedule)i.Tag;
+                            reportProgress(i, true);
+                            try
                             {
-                                CRMTaskSchedule t = (CRMTaskSchedule)i.Tag;
-                                reportProgress(i, true);
-                                try
-                                {
-                                    sync.closeTask(t.Task, t.Result, t.Reason);
-                                    // The local record is deleted only after the server call
-                                    // returns. On an exception it stays stored and the item is
-                                    // offered again next time.
-                                    AddinHelper.deleteRecord(t.ID, CRMTaskSchedule._TNAME);
-                                    reportProgress(i, false);
-                                    // Each item's share is 90 divided by all listed items, checked
-                                    // or not, using integer division. With 7 items each adds 12,
-                                    // so 84 of the 90. The loop body never runs on an empty list,
-                                    // so there is no division by zero.
-                                    onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
-                                    continue;
-                                }
-                                catch (Exception e)
-                                {
-                                    reportProgress(i, false, true);
-                                    showError("Tarefa: " + t.Task + ": " + e.Message);
-                                    canStartSync = false;
-                                    onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
-                                    continue;
-                                }
+                                sync.closeTask(t.Task, t.Result, t.Reason);
+                                // The local record is deleted only after the server call
+                                // returns. On an exception it stays stored and the item is
+                                // offered again next time.
+                                AddinHelper.deleteRecord(t.ID, CRMTaskSchedule._TNAME);
+                                reportProgress(i, false);
+                                // Each item's share is 90 divided by all listed items, checked
+                                // or not, using integer division. With 7 items each adds 12,
+                                // so 84 of the 90. The loop body never runs on an empty list,
+                                // so there is no division by zero.
+                                onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
+                                continue;
                             }
-                            if (i.Tag is CRMLeadSchedule)
+                            catch (Exception e)
                             {
-                                CRMLeadSchedule t = (CRMLeadSchedule)i.Tag;
-                                reportProgress(i, true);
-                                try
-                                {
-                                    string resultado = sync.registerLead(t.Name, t.Email, t.Business, t.Home, t.Mobile);
-                                    // A non-empty reply is reported as an error, but the lead is
-                                    // still treated as sent and deleted.
-                                    if(resultado.Trim().Length > 0)
-                                    {
-                                        showError("Lead: " + resultado);
-                                    }
-                                    AddinHelper.deleteRecord(t.ID, CRMLeadSchedule._TNAME);
-                                    reportProgress(i, false);
-                                    onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
-                                    continue;
-                                }
-                                catch (Exception e)
-                                {
-                                    reportProgress(i, false, true);
-                                    showError("Lead: " + t.Email + ": " + e.Message);
-                                    canStartSync = false;
-                                    onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
-                                    continue;
-                                }
+                                reportProgress(i, false, true);
+                                showError("Tarefa: " + t.Task + ": " + e.Message);
+                                canStartSync = false;
+                                onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
+                                continue;
                             }
-                            if (i.Tag is CRMActionSchedule)
+                        }
+                        if (i.Tag is CRMLeadSchedule)
+                        {
+                            CRMLeadSchedule t = (CRMLeadSchedule)i.Tag;
+                            reportProgress(i, true);
+                            try
                             {
-                                CRMActionSchedule t = (CRMActionSchedule)i.Tag;
-                                reportProgress(i, true);
-                                try
+                                string resultado = sync.registerLead(t.Name, t.Email, t.Business, t.Home, t.Mobile);
+                                // A non-empty reply is reported as an error, but the lead is
+                                // still treated as sent and deleted.
+                                if(resultado.Trim().Length > 0)
                                 {
-                                    string cBody = AddinHelper.getEmailBodyFromFile(t.ID);
-                                    action a = new action();
-                                    a.iCamp = t.Campaign;
-                                    a.iType = t.Type;
-                                    a.cSubject = t.Subject;
-                                    a.cBody = cBody;
-                                    a.ttOutlookActionEmail = t.loadContacts();
-                                    if(t.HasAttachment)
+                                    showError("Lead: " + resultado);
+                                }
+                                AddinHelper.deleteRecord(t.ID, CRMLeadSchedule._TNAME);
+                                reportProgress(i, false);
+                                onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
+                                continue;
+                            }
+                            catch (Exception e)
+                            {
+                                reportProgress(i, false, true);
+                                showError("Lead: " + t.Email + ": " + e.Message);
+                                canStartSync = false;
+                                onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
+                                continue;
+                            }
+                        }
+                        if (i.Tag is CRMActionSchedule)
+                        {
+                            CRMActionSchedule t = (CRMActionSchedule)i.Tag;
+                            reportProgress(i, true);
+                            try
+                            {
+                                string cBody = AddinHelper.getEmailBodyFromFile(t.ID);
+                                action a = new action();
+                                a.iCamp = t.Campaign;
+                                a.iType = t.Type;
+                                a.cSubject = t.Subject;
+                                a.cBody = cBody;
+                                a.ttOutlookActionEmail = t.loadContacts();
+                                if(t.HasAttachment)
+                                {
+                                    // The attachment is sent as the base64 text of the zip
+                                    // bytes.
+                                    a.file = Convert.ToBase64String(AddinHelper.getZipEmail(t.ID.ToString(),false));
+                                }
+                                mailAction[] r = sync.registerAction(a);
+                                if(r.Length > 0)
+                                {
+                                    string msgsErro = "";
+                                    foreach (mailAction m in r)
                                     {
-                                        // The attachment is sent as the base64 text of the zip
-                                        // bytes.
-                                        a.file = Convert.ToBase64String(AddinHelper.getZipEmail(t.ID.ToString(),false));
-                                    }
-                                    mailAction[] r = sync.registerAction(a);
-                                    if(r.Length > 0)
-                                    {
-                                        string msgsErro = "";
-                                        foreach (mailAction m in r)
+                                        if(m.cMesage.Length > 0)
                                         {
-                                            if(m.cMesage.Length > 0)
-                                            {
-                                                msgsErro += m.cMesage + "\n\n";
-                                            }
-                                        }
-                                        if (msgsErro.Length > 0)
-                                        {
-                                            showError("Ação: " + msgsErro);
+                                            msgsErro += m.cMesage + "\n\n";
                                         }
                                     }
-                                    // The contacts, record, body file and optional zip are all
-                                    // removed once registerAction returns, even when it reported
-                                    // per-contact messages.
-                                    t.deleteContacts();
-                                    AddinHelper.deleteRecord(t.ID, CRMActionSchedule._TNAME);
-                                    AddinHelper.deleteEmailBodyFile(t.ID);
-                                    if (t.HasAttachment) 
+                                    if (msgsErro.Length > 0)
                                     {
-                                        AddinHelper.deleteZipEmail(t.ID.ToString(), false);
+                                        showError("Ação: " + msgsErro);
                                     }
-                                    reportProgress(i, false);
-                                    onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
                                 }
-                                catch (Exception e)
+                                // The contacts, record, body file and optional zip are all
+                                // removed once registerAction returns, even when it reported
+                                // per-contact messages.
+                                t.deleteContacts();
+                                AddinHelper.deleteRecord(t.ID, CRMActionSchedule._TNAME);
+                                AddinHelper.deleteEmailBodyFile(t.ID);
+                                if (t.HasAttachment) 
                                 {
-                                    reportProgress(i, false, true);
-                                    showError("Ação: " + t.Subject + ": " + e.Message);
-                                    canStartSync = false;
-                                    onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
+                                    AddinHelper.deleteZipEmail(t.ID.ToString(), false);
                                 }
+                                reportProgress(i, false);
+                                onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
+                            }
+                            catch (Exception e)
+                            {
+                                reportProgress(i, false, true);
+                                showError("Ação: " + t.Subject + ": " + e.Message);
+                                canStartSync = false;
+                                onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
                             }
                         }
                     }
@@ -282,7 +285,7 @@ namespace CRMOutlook.ui.form
                     onFormThread(() =>
                     {
                         pbPreTaskProgress.Increment(100);
-                        txPreError.Text = ee.Message;
+                        txPreError.Text = txPreError.Text + "\n\n" + ee.Message;
                         btPreCancel.Text = "Fechar";
                     });
                     canStartSync = false;

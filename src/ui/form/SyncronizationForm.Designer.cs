@@ -101,6 +101,8 @@ namespace CRMOutlook.ui.form
                 {
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "ERROR: " + ex.Message + " - " + (ex.InnerException != null ? ex.InnerException.ToString() : ""));
                     var crap = ex.ToString();
+                    this.onFormThread(() => txError.Text = ex.Message);
+                    return;
                 }
 
 
@@ -128,6 +130,7 @@ namespace CRMOutlook.ui.form
                         if (!syncService.isUserAuthenticated())
                         {
                             Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "ERROR: " + strException);
+                            this.onFormThread(() => txError.Text = strException);
                             this.cancelTokenSource.Cancel();
                         }
 
@@ -221,6 +224,7 @@ namespace CRMOutlook.ui.form
 
                     DBManager = new db.model.DBManager();
 
+                    index = 0;
                     if (accounts != null)
                         foreach (var valrelinAccount in accounts)
                         {
@@ -471,17 +475,24 @@ namespace CRMOutlook.ui.form
             this.txError.Text = msg;
         }
 
-        /// <summary>Runs a change to the form's controls on the form's thread, as the worker thread may not make it.</summary>
+        /// <summary>
+        /// Runs a change to the form's controls on the form's thread, as the worker thread may not
+        /// make it; once the form is closed and disposed, the change is dropped.
+        /// </summary>
         private void onFormThread(Action action)
         {
+            if (this.IsDisposed)
+                return;
             if (this.InvokeRequired)
-                this.Invoke(action);
+                this.Invoke(new Action(() => this.onFormThread(action)));
             else
                 action();
         }
 
         private void reportProgress(int taskNumber, bool taskStart, string taskID = "", bool taskError = false)
         {
+            if (this.IsDisposed)
+                return;
             if (this.InvokeRequired)
             {
                 this.Invoke(new Action(() => this.reportProgress(taskNumber, taskStart, taskID, taskError)));
@@ -510,6 +521,9 @@ namespace CRMOutlook.ui.form
         /// <param name="disposing">true if managed resources should be disposed; otherwise, false.</param>
         protected override void Dispose(bool disposing)
         {
+            // A form closed while its synchronization runs stops it, as Cancelar does.
+            if (disposing)
+                this.cancelTokenSource.Cancel();
             if (disposing && (this.components != null))
                 this.components.Dispose();
             base.Dispose(disposing);
