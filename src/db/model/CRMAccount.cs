@@ -256,8 +256,7 @@ namespace CRMOutlook.db.model
             Addin.WriteLog(MethodBase.GetCurrentMethod().DeclaringType.Name,
                     MethodBase.GetCurrentMethod().Name,
                     "Init. Email1: " + this.Email_1);
-            ContactItem contact = null;
-            contact = findOutlookContactByCRMID((int)this.IDCRM + "", contacts);
+            ContactItem contact = findOutlookContactByCRMID((int)this.IDCRM + "", contacts);
             if (contact == null)
             {
                 Addin.WriteLog(MethodBase.GetCurrentMethod().DeclaringType.Name,

@@ -44,7 +44,6 @@ namespace CRMOutlook.db.model
         {
             try
             {
-                SQLiteDatabase db = new SQLiteDatabase();
                 CRMAccountDetail cd = null;
                 Dictionary<String, String> values = new Dictionary<string, string>();
                 values.Add("ID_CRM", this.IDCRM + "");

@@ -54,8 +54,6 @@ namespace CRMOutlook.db.model
         {
             try
             {
-                SQLiteDatabase db = new SQLiteDatabase();
-
                 Dictionary<String, String> campaigns = new Dictionary<String, String>();
                 campaigns.Add("ID_CRM", this.IDCRM.ToString());
                 // Apostrophes become spaces: "Men's Day" is stored as "Men s Day". Name must not

@@ -84,8 +84,6 @@ namespace CRMOutlook.db.model
 
             try
             {
-                SQLiteDatabase db = new SQLiteDatabase();
-
                 Dictionary<String, String> leads = new Dictionary<String, String>();
                 leads.Add("ID", this.ID.ToString());
                 leads.Add("C_EMAIL", this.Email);

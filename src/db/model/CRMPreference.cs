@@ -50,8 +50,6 @@ namespace CRMOutlook.db.model
         {
             try
             {
-                SQLiteDatabase db = new SQLiteDatabase();
-
                 Dictionary<String, String> pref = new Dictionary<String, String>();
                 pref.Add("PNAME", this.Name);
                 pref.Add("PVALUE", this.Value);

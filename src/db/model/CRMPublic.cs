@@ -56,7 +56,6 @@ namespace CRMOutlook.db.model {
         //Métodos
         public CRMPublic save(DBManager manager) {
             try {
-                SQLiteDatabase sqlite_db = new SQLiteDatabase();
                 Dictionary<String, String> data = new Dictionary<string, string>();
                 data.Add("ID_CRM", IDCRM.ToString());
                 // Quotes are stripped from the name before storing, which the later name lookups
@@ -170,7 +169,6 @@ namespace CRMOutlook.db.model {
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "pub: " + pub.Name);
                     Outlook.DistListItem local_dl = null;
 
-                    var DLQ = AddinHelper.Application.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts);
                     // The query is materialised afresh for every group, so each pass walks the
                     // folder's lists as they stand after earlier deletes and saves.
                     var listDL = DLList.ToList();

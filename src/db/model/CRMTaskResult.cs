@@ -46,7 +46,6 @@ namespace CRMOutlook.db.model {
         //MÉTODOS
         public CRMTaskResult save() {
             try {
-                SQLiteDatabase sqlite_db = new SQLiteDatabase();
                 Dictionary<String, String> data = new Dictionary<string, string>();
                 data.Add("ID_CAMPAIGN", Campaign.ToString());
                 data.Add("ID_ACTION", Action.ToString());

@@ -144,7 +144,6 @@ namespace CRMOutlook.ui.form
                 {
                     // An exception from the precondition checks is shown and stops the run, as a
                     // failed check does.
-                    e.ToString();
                     showError(e.Message);
                     cancel();
                     return;

@@ -100,7 +100,6 @@ namespace CRMOutlook.ui.form
                 } catch (SystemException ex)
                 {
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "ERROR: " + ex.Message + " - " + (ex.InnerException != null ? ex.InnerException.ToString() : ""));
-                    var crap = ex.ToString();
                     this.onFormThread(() => txError.Text = ex.Message);
                     return;
                 }
