@@ -256,7 +256,7 @@ namespace CRMOutlook.db.model
             Addin.WriteLog(MethodBase.GetCurrentMethod().DeclaringType.Name,
                     MethodBase.GetCurrentMethod().Name,
                     "Init. Email1: " + this.Email_1);
-            ContactItem contact = findOutlookContactByCRMID((int)this.IDCRM + "", contacts);
+            ContactItem contact = findOutlookContactByCRMID(this.IDCRM + "", contacts);
             if (contact == null)
             {
                 Addin.WriteLog(MethodBase.GetCurrentMethod().DeclaringType.Name,
@@ -265,7 +265,7 @@ namespace CRMOutlook.db.model
                 contact = AddinHelper.Application.CreateItem(OlItemType.olContactItem) as ContactItem;
                 contact.User1 = this.IDCRM + "";
             }
-            if (String.IsNullOrEmpty(contact.Body) || !contact.Body.ToString().Contains("Integrado com o Plugin VALRELIN CRM."))
+            if (String.IsNullOrEmpty(contact.Body) || !contact.Body.Contains("Integrado com o Plugin VALRELIN CRM."))
             {
                 contact.Body += "\n\nIntegrado com o Plugin VALRELIN CRM. ID CRM: " + this.IDCRM;
             }

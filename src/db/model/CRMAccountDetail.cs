@@ -129,7 +129,7 @@ namespace CRMOutlook.db.model
                 crmCountDet.IDCRM = -1;
             if (det.cLabel != null)
             {
-                crmCountDet.Name = det.cLabel.ToString().Replace("'", " ");
+                crmCountDet.Name = det.cLabel.Replace("'", " ");
             }
             else
             {
@@ -137,7 +137,7 @@ namespace CRMOutlook.db.model
             }
             if (det.cValue != null)
             {
-                crmCountDet.Value = det.cValue.ToString().Replace("'", " ");
+                crmCountDet.Value = det.cValue.Replace("'", " ");
             }
             else
             {

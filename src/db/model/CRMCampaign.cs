@@ -93,15 +93,14 @@ namespace CRMOutlook.db.model
         }
 
         /// <summary>
-        /// Maps a campaign received from the server to a local one. Convert.ToInt32 throws here,
-        /// not inside a catch, when camp.idCRM is not numeric.
+        /// Maps a campaign received from the server to a local one.
         /// </summary>
         public static CRMCampaign convertValrelinCampaign(campaign camp)
         {
             CRMCampaign crmCamp = new CRMCampaign();
 
             crmCamp.ID = AddinHelper.getNextID(_TNAME);
-            crmCamp.IDCRM = Convert.ToInt32(camp.idCRM);
+            crmCamp.IDCRM = camp.idCRM;
             crmCamp.Name = camp.cName;
     
             return crmCamp;

@@ -91,10 +91,10 @@ namespace CRMOutlook.db.model {
             // it.
             return new CRMTaskResult {
                 ID = AddinHelper.getNextID(_TNAME),
-                Campaign = Convert.ToInt32(tr.idCampaing),
-                Action = Convert.ToInt32(tr.idAction),
-                Result = Convert.ToInt32(tr.idResult),
-                ActionResult = Convert.ToInt32(tr.idActionResult),
+                Campaign = tr.idCampaing,
+                Action = tr.idAction,
+                Result = tr.idResult,
+                ActionResult = tr.idActionResult,
                 Description = tr.cDesc
             };
         }

@@ -50,7 +50,7 @@ namespace CRMOutlook.ui.form {
                 // then the stack trace, before the user sees an error.
                 Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, e.Message);
                 Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, e.InnerException != null ? e.InnerException.ToString() : "");
-                Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, e.StackTrace.ToString());
+                Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, e.StackTrace);
 
                 MessageBox.Show("Não foi possível realizar a autenticação para o usuário: " + crmConfig.Login, "Erro", MessageBoxButtons.OK, MessageBoxIcon.Error);
             } 
