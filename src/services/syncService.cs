@@ -140,7 +140,7 @@ namespace CRMOutlook.services
             // callback as it was.
             if (protocol == "HTTPS")
             {
-                ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(AcceptAllCertifications);
+                ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(validateServerCertificate);
             }
 
             // A null path or query part concatenates as an empty string. Example: url
@@ -164,7 +164,7 @@ namespace CRMOutlook.services
         /// <summary>
         /// Valida o certificado do servidor na requisição http.
         /// </summary>
-        public bool AcceptAllCertifications(object sender, X509Certificate certification, X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
+        public bool validateServerCertificate(object sender, X509Certificate certification, X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
         {
             // Returns true only when the platform reported no policy errors. A certificate with a
             // name mismatch, an untrusted chain or no certificate at all therefore fails the TLS
@@ -184,7 +184,7 @@ namespace CRMOutlook.services
             {
                 if (this.protocol == "HTTPS")
                 {
-                    ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(AcceptAllCertifications);
+                    ServicePointManager.ServerCertificateValidationCallback = new System.Net.Security.RemoteCertificateValidationCallback(validateServerCertificate);
                 }
 
                 HttpWebRequest loginRequest = (HttpWebRequest)HttpWebRequest.Create(this.protocol + "://" + this.server + "/valrelin-login");

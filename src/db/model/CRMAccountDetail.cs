@@ -104,46 +104,46 @@ namespace CRMOutlook.db.model
         }
         public static CRMAccountDetail convertValrelinAccountDetail(Boolean isNewRecord, CRMOutlook.model.accountDetail det, int ID)
         {
-            CRMAccountDetail crmCountDet = null;
+            CRMAccountDetail crmDetail = null;
             if (isNewRecord)
             {
-                crmCountDet = new CRMAccountDetail();
+                crmDetail = new CRMAccountDetail();
                 if (ID == 0)
                 {
-                    crmCountDet.ID = AddinHelper.getNextID(CRMAccountDetail._TNAME);
+                    crmDetail.ID = AddinHelper.getNextID(CRMAccountDetail._TNAME);
                 }
                 else
                 {
-                    crmCountDet.ID = ID;
+                    crmDetail.ID = ID;
                 }
             }
             else
             {
-                crmCountDet = getDetailByLabel(det.cLabel, det.idCRM);
+                crmDetail = getDetailByLabel(det.cLabel, det.idCRM);
             }
-            if (crmCountDet == null)
-                crmCountDet = new CRMAccountDetail();
+            if (crmDetail == null)
+                crmDetail = new CRMAccountDetail();
             if (det.idCRM != null)
-                crmCountDet.IDCRM = Convert.ToInt32(det.idCRM);
+                crmDetail.IDCRM = Convert.ToInt32(det.idCRM);
             else
-                crmCountDet.IDCRM = -1;
+                crmDetail.IDCRM = -1;
             if (det.cLabel != null)
             {
-                crmCountDet.Name = det.cLabel.Replace("'", " ");
+                crmDetail.Name = det.cLabel.Replace("'", " ");
             }
             else
             {
-                crmCountDet.Name = "";
+                crmDetail.Name = "";
             }
             if (det.cValue != null)
             {
-                crmCountDet.Value = det.cValue.Replace("'", " ");
+                crmDetail.Value = det.cValue.Replace("'", " ");
             }
             else
             {
-                crmCountDet.Value = "";
+                crmDetail.Value = "";
             }
-            return crmCountDet;
+            return crmDetail;
         }
         public static CRMAccountDetail getDetailByLabel(String label, String idCRM)
         {

@@ -184,21 +184,21 @@ namespace CRMOutlook.db.model
 
             try
             {
-                Dictionary<string, string> dictionary = new Dictionary<string, string>();
-                dictionary.Add("ID_CRM", IDCRM.ToString());
-                dictionary.Add("ID_ERP", IDERP);
-                dictionary.Add("NAME", Name.Replace("'", " "));
+                Dictionary<string, string> values = new Dictionary<string, string>();
+                values.Add("ID_CRM", IDCRM.ToString());
+                values.Add("ID_ERP", IDERP);
+                values.Add("NAME", Name.Replace("'", " "));
                 // E-mails are stored trimmed, lower-cased and with apostrophes as spaces so the
                 // lookups, which change their argument the same way, can compare with plain
                 // equality in SQL.
-                dictionary.Add("EMAIL_1", Email_1.Trim().ToLower().Replace("'", " "));
-                dictionary.Add("EMAIL_2", Email_2.Trim().ToLower().Replace("'", " "));
-                dictionary.Add("P_TYPE", PersonType);
-                dictionary.Add("PHONE_1", Phone_1.Replace("'", " "));
-                dictionary.Add("PHONE_2", Phone_2.Replace("'", " "));
-                dictionary.Add("ID_COMPANY", CompanyID);
-                dictionary.Add("NAME_COMPANY", CompanyName.Replace("'", " "));
-                dictionary.Add("ALIAS", Alias.Replace("'", " "));
+                values.Add("EMAIL_1", Email_1.Trim().ToLower().Replace("'", " "));
+                values.Add("EMAIL_2", Email_2.Trim().ToLower().Replace("'", " "));
+                values.Add("P_TYPE", PersonType);
+                values.Add("PHONE_1", Phone_1.Replace("'", " "));
+                values.Add("PHONE_2", Phone_2.Replace("'", " "));
+                values.Add("ID_COMPANY", CompanyID);
+                values.Add("NAME_COMPANY", CompanyName.Replace("'", " "));
+                values.Add("ALIAS", Alias.Replace("'", " "));
 
                 // When the caller says the account is not new, an existing row with the same
                 // ID_CRM is updated in place; if none exists the record is inserted anyway, so a
@@ -215,18 +215,18 @@ namespace CRMOutlook.db.model
                         Addin.WriteLog(MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, "UPDATE: " + accountLink.ID.ToString());
                         // The update targets the local ID of the row found by ID_CRM, not this
                         // object's own ID, so a link built with ID 0 still updates the right row.
-                        manager.addUpdateCommand(CRMAccountLink._TNAME, dictionary, "ID = " + accountLink.ID);
+                        manager.addUpdateCommand(CRMAccountLink._TNAME, values, "ID = " + accountLink.ID);
                     }
                     else
                     {
                         Addin.WriteLog(MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, "INSERT: " + IDCRM.ToString());
-                        manager.addInsertCommand(CRMAccountLink._TNAME, dictionary);
+                        manager.addInsertCommand(CRMAccountLink._TNAME, values);
                     }
                 }
                 else
                 {
                     Addin.WriteLog(MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, "INSERT: " + IDCRM.ToString());
-                    manager.addInsertCommand(CRMAccountLink._TNAME, dictionary);
+                    manager.addInsertCommand(CRMAccountLink._TNAME, values);
                 }
             }
             catch (Exception ex)
@@ -252,9 +252,9 @@ namespace CRMOutlook.db.model
             {
                 // Rows are returned in case-insensitive name order, which is the order the caller
                 // receives.
-                DataTable _myTable = new SQLiteDatabase().GetDataTable("SELECT * FROM " + CRMAccountLink._TNAME + " ORDER BY NAME COLLATE NOCASE ");
+                DataTable results = new SQLiteDatabase().GetDataTable("SELECT * FROM " + CRMAccountLink._TNAME + " ORDER BY NAME COLLATE NOCASE ");
 
-                foreach (DataRow row in _myTable.Rows)
+                foreach (DataRow row in results.Rows)
                     accounts.Add(convertDataRowToCRMAccountLink(row));
             }
             catch (Exception ex)
@@ -277,9 +277,9 @@ namespace CRMOutlook.db.model
             try
             {
                 email = email.Trim().ToLower().Replace("'", " ");
-                DataTable _myTable = new SQLiteDatabase().GetDataTable("SELECT * FROM " + CRMAccountLink._TNAME + " WHERE EMAIL_1 = '" + email + "' OR EMAIL_2 = '" + email + "' ORDER BY NAME COLLATE NOCASE");
+                DataTable results = new SQLiteDatabase().GetDataTable("SELECT * FROM " + CRMAccountLink._TNAME + " WHERE EMAIL_1 = '" + email + "' OR EMAIL_2 = '" + email + "' ORDER BY NAME COLLATE NOCASE");
 
-                foreach (DataRow row in _myTable.Rows)
+                foreach (DataRow row in results.Rows)
                     accounts.Add(convertDataRowToCRMAccountLink(row));
             }
             catch (Exception ex)
@@ -397,11 +397,11 @@ namespace CRMOutlook.db.model
                 // "ID_CRM = NULL", which matches no row in SQLite, so the method returns null
                 // instead of failing.
                 string idFilter = long.TryParse(idCRM, out numericId) ? numericId.ToString() : "NULL";
-                DataTable _myTable = new SQLiteDatabase().GetDataTable("SELECT * FROM " + CRMAccountLink._TNAME + " WHERE ID_CRM = " + idFilter);
+                DataTable results = new SQLiteDatabase().GetDataTable("SELECT * FROM " + CRMAccountLink._TNAME + " WHERE ID_CRM = " + idFilter);
 
                 // Only the first matching row is used; if duplicates share an ID_CRM the rest are
                 // ignored, and an empty result falls through to return null.
-                foreach (DataRow row in _myTable.Rows)
+                foreach (DataRow row in results.Rows)
                 {
                     link = convertDataRowToCRMAccountLink(row);
                     Addin.WriteLog(MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, "End.");
@@ -442,18 +442,18 @@ namespace CRMOutlook.db.model
 
                 // EMAIL_1 is checked first and EMAIL_2 only when that finds nothing, so the result
                 // is true if either column holds the address.
-                DataTable _myTable = new SQLiteDatabase().GetDataTable("SELECT ID FROM " + CRMAccountLink._TNAME + " WHERE EMAIL_1 = '" + email + "' LIMIT 1");
+                DataTable results = new SQLiteDatabase().GetDataTable("SELECT ID FROM " + CRMAccountLink._TNAME + " WHERE EMAIL_1 = '" + email + "' LIMIT 1");
 
-                if (_myTable.Rows.Count > 0)
+                if (results.Rows.Count > 0)
                 {
                     Addin.WriteLog(MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, "Found.");
                     return true;
                 }
                 else
                 {
-                    _myTable = new SQLiteDatabase().GetDataTable("SELECT ID FROM " + CRMAccountLink._TNAME + " WHERE EMAIL_2 = '" + email + "' LIMIT 1");
-                    Addin.WriteLog(MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, "Found: " + (_myTable.Rows.Count > 0) );
-                    return _myTable.Rows.Count > 0;
+                    results = new SQLiteDatabase().GetDataTable("SELECT ID FROM " + CRMAccountLink._TNAME + " WHERE EMAIL_2 = '" + email + "' LIMIT 1");
+                    Addin.WriteLog(MethodBase.GetCurrentMethod().DeclaringType.Name, MethodBase.GetCurrentMethod().Name, "Found: " + (results.Rows.Count > 0) );
+                    return results.Rows.Count > 0;
                 }
             }
             catch (Exception ex)

@@ -75,17 +75,17 @@ namespace CRMOutlook.db.model
         {
             try
             {
-                Dictionary<String, String> campaigns = new Dictionary<String, String>();
+                Dictionary<String, String> values = new Dictionary<String, String>();
                 // The ID is assigned here rather than in the constructor, so an instance that is
                 // never saved consumes no ID.
                 this.ID = AddinHelper.getNextID(_TNAME);
                 this.Action = idAction;
-                campaigns.Add("ID", this.ID.ToString());
-                campaigns.Add("ID_CRM", this.IDCRM.ToString());
-                campaigns.Add("C_EMAIL", this.Email);
-                campaigns.Add("ID_ACTION", this.Action.ToString());
+                values.Add("ID", this.ID.ToString());
+                values.Add("ID_CRM", this.IDCRM.ToString());
+                values.Add("C_EMAIL", this.Email);
+                values.Add("ID_ACTION", this.Action.ToString());
 
-                new SQLiteDatabase().Insert(_TNAME, campaigns);
+                new SQLiteDatabase().Insert(_TNAME, values);
             }
             catch (Exception e)
             {

@@ -72,18 +72,18 @@ namespace CRMOutlook.db.model
 
             try
             {
-                Dictionary<String, String> campaigns = new Dictionary<String, String>();
-                campaigns.Add("ID", this.ID.ToString());
-                campaigns.Add("ID_CAMPAIGN", this.Campaign.ToString());
-                campaigns.Add("I_TYPE", this.Type.ToString());
+                Dictionary<String, String> values = new Dictionary<String, String>();
+                values.Add("ID", this.ID.ToString());
+                values.Add("ID_CAMPAIGN", this.Campaign.ToString());
+                values.Add("I_TYPE", this.Type.ToString());
                 // Single and double quotes are removed from the subject before storing, so "Bob's
                 // \"news\"" is saved as "Bobs news". Subject must not be null or this line throws
                 // into the catch.
-                campaigns.Add("C_SUBJECT", this.Subject.Replace("'","").Replace("\"",""));
+                values.Add("C_SUBJECT", this.Subject.Replace("'","").Replace("\"",""));
                 // Stored as 1 or 0; the reader treats anything other than "0" as true.
-                campaigns.Add("HAS_ATTACHMENT", (this.HasAttachment?1:0).ToString());
+                values.Add("HAS_ATTACHMENT", (this.HasAttachment?1:0).ToString());
 
-                new SQLiteDatabase().Insert(_TNAME, campaigns);
+                new SQLiteDatabase().Insert(_TNAME, values);
             }
             catch (Exception e)
             {

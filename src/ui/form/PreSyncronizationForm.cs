@@ -189,18 +189,18 @@ namespace CRMOutlook.ui.form
                         }
                         if (i.Tag is CRMLeadSchedule)
                         {
-                            CRMLeadSchedule t = (CRMLeadSchedule)i.Tag;
+                            CRMLeadSchedule l = (CRMLeadSchedule)i.Tag;
                             reportProgress(i, true);
                             try
                             {
-                                string resultado = sync.registerLead(t.Name, t.Email, t.Business, t.Home, t.Mobile);
+                                string resultado = sync.registerLead(l.Name, l.Email, l.Business, l.Home, l.Mobile);
                                 // A non-empty reply is reported as an error, but the lead is
                                 // still treated as sent and deleted.
                                 if(resultado.Trim().Length > 0)
                                 {
                                     showError("Lead: " + resultado);
                                 }
-                                AddinHelper.deleteRecord(t.ID, CRMLeadSchedule._TNAME);
+                                AddinHelper.deleteRecord(l.ID, CRMLeadSchedule._TNAME);
                                 reportProgress(i, false);
                                 onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
                                 continue;
@@ -208,7 +208,7 @@ namespace CRMOutlook.ui.form
                             catch (Exception e)
                             {
                                 reportProgress(i, false, true);
-                                showError("Lead: " + t.Email + ": " + e.Message);
+                                showError("Lead: " + l.Email + ": " + e.Message);
                                 canStartSync = false;
                                 onFormThread(() => pbPreTaskProgress.Increment(90 / PreTasksList.Items.Count));
                                 continue;
@@ -346,17 +346,17 @@ namespace CRMOutlook.ui.form
         /// </summary>
         private void btClick(object sender, EventArgs e)
         {
-            Button obj = sender as Button;
-            if(obj.Text == "Iniciar")
+            Button button = sender as Button;
+            if(button.Text == "Iniciar")
             {
                 startSync();
             }
-            else if (obj.Text == "Concluido")
+            else if (button.Text == "Concluido")
             {
                 this.DialogResult = DialogResult.OK;
                 this.Close();
             }
-            else if (obj.Text == "Cancelar")
+            else if (button.Text == "Cancelar")
             {
                 cancel();
                 this.Close();

@@ -33,7 +33,7 @@ namespace CRMOutlook.ui.form
             InitializeComponent();
         }
 
-        private void TaskCount(bool isPublic, bool fullSync)
+        private void setTaskCount(bool isPublic, bool fullSync)
         {
             this.taskCount = 19;
 
@@ -46,7 +46,7 @@ namespace CRMOutlook.ui.form
             Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Init.");
 
             System.Threading.CancellationToken cancelToken = cancelTokenSource.Token;
-            db.model.DBManager DBManager = null;
+            db.model.DBManager dbManager = null;
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 var taskNumber = 0;
@@ -55,7 +55,7 @@ namespace CRMOutlook.ui.form
                 var crmConfig = db.model.CRMConfig.loadConfig();
                 try
                 {
-                    TaskCount(crmConfig.inPublic, fullSync);
+                    setTaskCount(crmConfig.inPublic, fullSync);
 
                     //Selecionando primeira aba
                     this.onFormThread(() =>
@@ -115,7 +115,7 @@ namespace CRMOutlook.ui.form
                     System.Collections.Generic.IEnumerable<model.accountDetail> accountsDetails = null;
                     System.Collections.Generic.IEnumerable<model.task> tasks = null;
                     System.Collections.Generic.IEnumerable<model.taskResult> tasksResults = null;
-                    System.Collections.Generic.IEnumerable<model.@public> public_ = null;
+                    System.Collections.Generic.IEnumerable<model.@public> publics = null;
                     System.Collections.Generic.IEnumerable<model.campaign> campaigns = null;
 
                     var crm_user = crmConfig.Login;
@@ -190,7 +190,7 @@ namespace CRMOutlook.ui.form
                     var contactFolder = AddinHelper.Application.Session.GetDefaultFolder(Microsoft.Office.Interop.Outlook.OlDefaultFolders.olFolderContacts);
                     var outlookContact = contactFolder.Items;
 
-                    DBManager = new db.model.DBManager();
+                    dbManager = new db.model.DBManager();
 
                     if (accounts != null)
                         foreach (var valrelinAccount in accounts)
@@ -200,9 +200,9 @@ namespace CRMOutlook.ui.form
                             {
                                 Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "CONTA: convertValrelinAccount: " + valrelinAccount.fullName + " email1: " + valrelinAccount.email1 + " email2: " + valrelinAccount.email2);
                                 if (fullSync)
-                                    CRMOutlook.db.model.CRMAccount.createValrelinAccount(valrelinAccount, index).save(true, DBManager).generateOutlookContact(outlookContact);
+                                    CRMOutlook.db.model.CRMAccount.createValrelinAccount(valrelinAccount, index).save(true, dbManager).generateOutlookContact(outlookContact);
                                 else
-                                    CRMOutlook.db.model.CRMAccount.getLocalValrelinAccount(valrelinAccount).save(false, DBManager).generateOutlookContact(outlookContact);
+                                    CRMOutlook.db.model.CRMAccount.getLocalValrelinAccount(valrelinAccount).save(false, dbManager).generateOutlookContact(outlookContact);
 
                                 Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Processando as contas " + index.ToString() + " de " + accounts.Count().ToString());
                                 if (cancelToken.IsCancellationRequested)
@@ -210,7 +210,7 @@ namespace CRMOutlook.ui.form
                             }
                         }
 
-                    DBManager.commit();
+                    dbManager.commit();
 
                     this.reportProgress(taskNumber, false);
 
@@ -221,7 +221,7 @@ namespace CRMOutlook.ui.form
                     if (fullSync)
                         AddinHelper.dropTable(db.model.CRMAccountLink._TNAME, db.model.CRMAccountLink._STCREATE);
 
-                    DBManager = new db.model.DBManager();
+                    dbManager = new db.model.DBManager();
 
                     index = 0;
                     if (accounts != null)
@@ -232,9 +232,9 @@ namespace CRMOutlook.ui.form
                             {
                                 Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "CONTA Vinculada: convertValrelinAccountLync: " + valrelinAccount.fullName + " email1: " + valrelinAccount.email1 + " email2: " + valrelinAccount.email2);
                                 if (fullSync)
-                                    CRMOutlook.db.model.CRMAccountLink.createValrelinAccountLink(valrelinAccount, index).save(true, DBManager);
+                                    CRMOutlook.db.model.CRMAccountLink.createValrelinAccountLink(valrelinAccount, index).save(true, dbManager);
                                 else
-                                    CRMOutlook.db.model.CRMAccountLink.getLocalValrelinAccountLink(valrelinAccount).save(false, DBManager);
+                                    CRMOutlook.db.model.CRMAccountLink.getLocalValrelinAccountLink(valrelinAccount).save(false, dbManager);
 
                                 Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Processando os vínculos " + index.ToString() + " de " + accounts.Count().ToString());
                                 if (cancelToken.IsCancellationRequested)
@@ -242,7 +242,7 @@ namespace CRMOutlook.ui.form
                             }
                         }
 
-                    DBManager.commit();
+                    dbManager.commit();
 
                     this.reportProgress(taskNumber, false);
 
@@ -265,20 +265,20 @@ namespace CRMOutlook.ui.form
 
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, " Total de detalhes das contas: " + (accountsDetails != null ? accountsDetails.Count() : 0));
 
-                    DBManager = new db.model.DBManager();
+                    dbManager = new db.model.DBManager();
 
                     var detailIndex = 0;
                     if (accountsDetails != null)
                         foreach (var valrelinAccountDetail in accountsDetails)
                         {
                             detailIndex = detailIndex + 1;
-                            db.model.CRMAccountDetail.convertValrelinAccountDetail(fullSync, valrelinAccountDetail, detailIndex).save(fullSync, DBManager);
+                            db.model.CRMAccountDetail.convertValrelinAccountDetail(fullSync, valrelinAccountDetail, detailIndex).save(fullSync, dbManager);
 
                             if (cancelToken.IsCancellationRequested)
                                 return;
                         }
 
-                    DBManager.commit();
+                    dbManager.commit();
 
                     this.reportProgress(taskNumber, false);
 
@@ -301,7 +301,7 @@ namespace CRMOutlook.ui.form
 
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, " Total de tarefas: " + (tasks != null ? tasks.Count() : 0));
 
-                    DBManager = new db.model.DBManager();
+                    dbManager = new db.model.DBManager();
 
                     var taskIndex = 0;
                     if (tasks != null)
@@ -312,13 +312,13 @@ namespace CRMOutlook.ui.form
                             {
 
                                 Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "convertValrelinTask Tarefa: " + valrelinTask.cDesc);
-                                db.model.CRMTask.convertValrelinTask(valrelinTask, taskIndex).save(DBManager);
+                                db.model.CRMTask.convertValrelinTask(valrelinTask, taskIndex).save(dbManager);
                             }
                             if (cancelToken.IsCancellationRequested)
                                 return;
                         }
 
-                    DBManager.commit();
+                    dbManager.commit();
 
                     this.reportProgress(taskNumber, false);
 
@@ -390,33 +390,33 @@ namespace CRMOutlook.ui.form
                         this.reportProgress(++taskNumber, true, "Buscando os públicos");
                         Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Buscando os públicos");
 
-                        public_ = syncService.getPublics();
+                        publics = syncService.getPublics();
                         if (cancelToken.IsCancellationRequested)
                             return;
 
                         this.reportProgress(taskNumber, false);
 
-                        Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, " Total de públicos: " + (public_ != null ? public_.Count() : 0));
+                        Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, " Total de públicos: " + (publics != null ? publics.Count() : 0));
 
                         this.onFormThread(() => this.pbTaskProgress.Increment(10));
                         this.reportProgress(++taskNumber, true, "Processando os públicos");
                         Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Processando os públicos");
 
-                        DBManager = new db.model.DBManager();
+                        dbManager = new db.model.DBManager();
 
                         index = 0;
-                        if (public_ != null)
-                            foreach (var valrelinPublic in public_)
+                        if (publics != null)
+                            foreach (var valrelinPublic in publics)
                             {
                                 index = index + 1;
                                 Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Público: " + valrelinPublic.cName);
-                                db.model.CRMPublic.convertValrelinPublic(valrelinPublic, index).save(DBManager);
+                                db.model.CRMPublic.convertValrelinPublic(valrelinPublic, index).save(dbManager);
 
                                 if (cancelToken.IsCancellationRequested)
                                     return;
                             }
 
-                        DBManager.commit();
+                        dbManager.commit();
 
                         this.reportProgress(taskNumber, false);
 
