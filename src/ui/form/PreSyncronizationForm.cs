@@ -117,7 +117,7 @@ namespace CRMOutlook.ui.form
             CancellationToken cancelToken = cancelTokenSource.Token;
             // The checks and sends run on a pool thread. The token passed here only keeps the body
             // from starting if cancellation came first.
-            var task = Task.Factory.StartNew(() =>
+            Task.Factory.StartNew(() =>
             {
                 CRMConfig config = CRMConfig.loadConfig();
                 try
