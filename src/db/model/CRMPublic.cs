@@ -157,7 +157,7 @@ namespace CRMOutlook.db.model {
         public static void createDistLists() {
             try {
                 Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "Init");
-                List<CRMPublic> public_query = loadPublics();
+                List<CRMPublic> publics = loadPublics();
 
                 var DLList = AddinHelper.Application.Session
                     .GetDefaultFolder(Outlook.OlDefaultFolders.olFolderContacts)
@@ -165,7 +165,7 @@ namespace CRMOutlook.db.model {
 
                 Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "LoadPublics() ok.");
 
-                foreach (CRMPublic pub in public_query) {
+                foreach (CRMPublic pub in publics) {
                     Addin.WriteLog(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.Name, System.Reflection.MethodBase.GetCurrentMethod().Name, "pub: " + pub.Name);
                     Outlook.DistListItem local_dl = null;
 
